@@ -1,0 +1,20 @@
+using Binance.Net.Enums;
+using Newtonsoft.Json;
+using System.ComponentModel;
+
+namespace calbeTia
+{
+    public class StgItemSMS : StgItemBase
+    {
+        [Browsable(false), JsonIgnore]
+        public StgSMS stg => (StgSMS)(parent as StgSMS);
+
+		public decimal 動能ETH { get; }
+
+		public decimal 動能BTC { get; }
+
+		public decimal M日均價 { get; }
+
+		public decimal N日低價 { get; }
+	}
+}
