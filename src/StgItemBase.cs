@@ -22,7 +22,7 @@ using static calbeTia.Global;
 
 namespace calbeTia;
 
-public class StgItemBase
+public partial class StgItemBase
 {
     [JsonIgnore]
     [ReadOnly(true)]
@@ -96,11 +96,11 @@ public partial class StgBase
         await Task.CompletedTask;
         switch (sti.狀態)
         {
-            case enum狀態.多:
-                await DoSellOrder(sti, Position.Long, null, StgBase.nameofStop);
+            case enum狀態.作多:
+                await DoSellOrder(sti, Position.Short, new QuoteEntry { timestamp = dt, price = 目前報價.ToString() }, StgBase.nameofStop);
                 break;
-            case enum狀態.空:
-                await DoBuyOrder(sti, Position.Short, null, StgBase.nameofStop);
+            case enum狀態.作空:
+                await DoBuyOrder(sti, Position.Long, new QuoteEntry { timestamp = dt, price = 目前報價.ToString() }, StgBase.nameofStop);
                 break;
             default:
                 Util.AddMessage("UNKOWN ??? in BackToMarket()");
@@ -216,7 +216,8 @@ public partial class StgBase
             var inner = (Global.agent.CurrenTrade as ClsTradeRecord);
             tr.基礎貨幣 = inner.基礎貨幣;
             tr.幣別 = inner.幣別;
-            await DoBinanceOrder(tr);
+            await (IsLimitEnabled() ? DoBinanceOrder(tr) : DoBinanceMarketOrder(tr));
+            if (tr.OrderId != null) sti.orderId = long.Parse(tr.OrderId);
         }
         else
         {
@@ -462,13 +463,13 @@ public partial class StgBase
         decimal v = 0;
         switch (部位管理)
         {
-            case enum部位管理.最大化:
+            case enum部位管理.槓桿:
                 decimal p = u2(資金淨值) * 槓桿倍數;
                 t(Math.Abs(總口數) < p, $"Before enter sti.下單數 = {setting.unitSize.BTC}");
                 v = Math.Min(setting.unitSize.BTC, u2(p - Math.Abs(總口數)));
                 t(Math.Abs(總口數) < u2(p), $"Before exit sti.下單數 = {setting.unitSize.BTC}");
                 return v;
-            case enum部位管理.固定化:
+            case enum部位管理.固定口數:
                 return Math.Min(固定口數, setting.unitSize.BTC);
             case enum部位管理.單口:
                 return setting.unitSize.BTC;
@@ -539,7 +540,7 @@ public partial class StgBase
 
     public static void AddStgInfo(StgItemBase sti, string msg)
     {
-        var hs = new string[] { "宣告", "多", "空" };
+        var hs = new string[] { "宣告", "多", "空", "停止", "策略" };
         var ts = new string[] { "標準", "致勝", "探底", "摸頂", "大小" };
         int bs = sti is not null ? sti.部位 : 0;
         int hs2 = sti is not null ? (int)sti.狀態 : 0;

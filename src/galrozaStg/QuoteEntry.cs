@@ -1,5 +1,6 @@
 using CryptoExchange.Net.Sockets;
 using System;
+using galrozaOneLib;
 
 namespace calbeTia
 {
@@ -7,7 +8,9 @@ namespace calbeTia
     {
         public DateTime timestamp;
         public string symbol;
-        public decimal price; // 中價用
+        public string price; // 中價用
+        public string time => Util.FormatDateTime(timestamp);
+        public decimal DecPrice => decimal.Parse(price);
         public decimal price2; // 買賣價差
     }
 

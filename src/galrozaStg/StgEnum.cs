@@ -16,6 +16,7 @@ namespace calbeTia
     {
         固定口數,
         槓桿,
+        單口,
     }
 
 	public enum enum貨幣
@@ -29,6 +30,9 @@ namespace calbeTia
         BTC = (0),
         ETH,
 		USDT,
+		USDTBUSD,
+		BTCUSDT,
+		ETHUSDT,
 	}
 
 	public enum enum日周期

@@ -7,7 +7,7 @@ namespace calbeTia
     public class StgItemSMS : StgItemBase
     {
         [Browsable(false), JsonIgnore]
-        public StgSMS stg => (StgSMS)(parent as StgSMS);
+        public StgSMS stg => (StgSMS)(xStg as StgSMS);
 
 		public decimal 動能ETH { get; }
 
@@ -16,5 +16,13 @@ namespace calbeTia
 		public decimal M日均價 { get; }
 
 		public decimal N日低價 { get; }
+
+		public decimal ETH_momentum { get; set; }
+
+		public decimal BTC_momentum { get; set; }
+
+		public decimal ETH_N_avg { get; set; }
+
+		public decimal ETH_M_bottom { get; set; }
 	}
 }

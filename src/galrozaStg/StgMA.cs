@@ -93,9 +93,9 @@ namespace calbeTia
 					continue;
 				}
 
-				if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 > 0 && (sti.status == enum狀態.空手 || sti.status == enum狀態.停止))
+				if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 > 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
-					if (sti.notice.IsOvertop(qe.price, sti.overprice * 0.005M, sti.overprice * 0.05M))
+					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
                     {
 						await sti.ApplyTips(enum狀態.作多);
 						SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v3-南非B',1,'')");
@@ -103,9 +103,9 @@ namespace calbeTia
 						_log.Info($"{qe.symbol}|多進{sti.overprice}|貨比{ratio}|均{均線BTC}|幣{pBTC}|相{pETH}");
 					}
 				}
-				else if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 < 0 && (sti.status == enum狀態.空手 || sti.status == enum狀態.停止))
+				else if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 < 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
-					if (sti.notice.IsOvertop(qe.price, sti.overprice * 0.005M, sti.overprice * 0.05M))
+					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
 					{
 						await sti.ApplyTips(enum狀態.作空);
 						SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin.ToString()}','{sti.coin.ToString()}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");

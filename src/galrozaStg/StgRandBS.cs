@@ -63,9 +63,9 @@ namespace calbeTia
                     cDist<int> dist = new cDist<int>(new int[] { 1, 0 }, new int[] { (int)進場機率, (int)(100 - 進場機率) });
                     int pick = dist.NextElement();
 
-                    if (pick >= 1 && (sti.status == enum狀態.空手 || sti.status == enum狀態.停止))
+                    if (pick >= 1 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
                     {
-						sti.詢價均價 = qe.price;
+						sti.詢價均價 = qe.DecPrice;
 						sti.模式值 = 0;
 						sti.什麼時候進場 = DateTime.Now;
 						sti.amount1 = sti.金額;
@@ -74,9 +74,9 @@ namespace calbeTia
                         SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v3-南非B',1,'')");
                         operation_N += 1;
                     }
-                    else if (pick <= 0 && (sti.status == enum狀態.空手 || sti.status == enum狀態.停止))
+                    else if (pick <= 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
                     {
-						sti.詢價均價 = qe.price;
+						sti.詢價均價 = qe.DecPrice;
 						sti.模式值 = 0;
 						sti.什麼時候進場 = DateTime.Now;
 						sti.right2Amount = sti.金額;

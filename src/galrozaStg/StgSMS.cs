@@ -94,9 +94,9 @@ namespace calbeTia
 			{
 				sti.Applyipchar(pBTC, pETH);
 
-				if (sti.status == enum狀態.空手 || sti.status == enum狀態.停止)
+				if (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止)
 				{
-					sti.ETH_momentum = ethPrice / (qe.price - ethPrice);
+					sti.ETH_momentum = ethPrice / (qe.DecPrice - ethPrice);
 		            sti.ETH_N_avg = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, M日均價).Result.Data.Average(c => c.ClosePrice);
 					sti.ETH_M_bottom = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, N日低價).Result.Data.Min(c => c.ClosePrice);
 					sti.BTC_momentum = btcPrice / (pBTC - btcPrice);
@@ -110,7 +110,7 @@ namespace calbeTia
 				}
 
                 // 例子 BTCUSDT
-                if (qe.symbol.CompareTo($"{sti.coin.ToString()}USDT") == 0 && (sti.status == enum狀態.空手 || sti.status == enum狀態.停止))
+                if (qe.symbol.CompareTo($"{sti.coin.ToString()}USDT") == 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
                     if (sti.BTC_momentum - sti.ETH_momentum>0)
 					{
