@@ -122,7 +122,7 @@ public partial class StgBase
             while (true)
             {
                 var now = DateTime.Now;
-                if (hhmm(now) == hm && done != now.Date)
+                if (systemReady && hhmm(now) == hm && done != now.Date)
                 {
                     done = now.Date;
                     try
