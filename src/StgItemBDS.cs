@@ -61,8 +61,8 @@ namespace calbeTia
             return true;
         }
 
-        //the open position's exits: stop, direct take-profit, trailing pull-back
-        async Task<bool> 出場(QuoteEntry qe)
+        //the open position's exits: stop, direct take-profit, trailing pull-back; false: not its quote or it left
+        async Task<bool> 檢查出場(QuoteEntry qe)
         {
             if (qe.symbol != trading) return false;
             if (方向 == 0) return true;
@@ -75,7 +75,7 @@ namespace calbeTia
             if (why == "停損") 停損次數++;
             stg._log.Info($"{trading}|{why}出場|{現價}|進場價{進場價}|極值{極值}|停損次數{停損次數}");
             await ApplyTips(enum狀態.空手);
-            return true;
+            return false;
         }
 
         async Task 進場(enum狀態 s, string 進場)
@@ -90,7 +90,7 @@ namespace calbeTia
         //above the line: close a short, go long
         public async Task Excute市價進場模式(QuoteEntry qe)
         {
-            if (!await 出場(qe)) return;
+            if (!await 檢查出場(qe)) return;
             if (狀態 == enum狀態.作空) await ApplyTips(enum狀態.空手);
             await 進場(enum狀態.作多, stg.多進場);
         }
@@ -98,13 +98,13 @@ namespace calbeTia
         //below the line: close a long, go short
         public async Task Excute來回市價停利模式(QuoteEntry qe)
         {
-            if (!await 出場(qe)) return;
+            if (!await 檢查出場(qe)) return;
             if (狀態 == enum狀態.作多) await ApplyTips(enum狀態.空手);
             await 進場(enum狀態.作空, stg.空進場);
         }
 
         //inside the band: exits only
-        public async Task ExcuteOther(QuoteEntry qe) => await 出場(qe);
+        public async Task ExcuteOther(QuoteEntry qe) => await 檢查出場(qe);
 
         public void ApplyOrdUpdateTips(long orderId, string state, decimal price, decimal partial)
         {
