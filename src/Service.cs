@@ -42,8 +42,9 @@ public static class Service
         workStrategy.stgType = (int)stgType;
         workStrategy.LoadDocument(docs[2]);
         workStrategy.Start();
+        var values = docs[2].ConvertTo<Dictionary<string, object>>();
         foreach (var sti in workStrategy.listStgItem)
-            ClsUtil.LoadDocumentObject(sti, docs[2].ConvertTo<Dictionary<string, object>>());
+            ClsUtil.LoadDocumentObject(sti, values);
 
         await BsConnector.Socket.SpotStreams.SubscribeToTradeUpdatesAsync(quoteSymbols.Where(s => s != ""), e => OnQuote(e.Data.Symbol, e.Data.Price, e.Data.TradeTime).Wait());
         await BsConnector.Socket.SpotStreams.SubscribeToOrderUpdatesAsync(e => workStrategy.ApplyOrderUpdate(e.Data.Id, e.Data.Status, e.Data.Price, e.Data.QuantityFilled));

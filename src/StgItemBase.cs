@@ -94,13 +94,14 @@ public partial class StgBase
     public virtual async Task StopStgItem(StgItemBase sti, DateTime dt)
     {
         await Task.CompletedTask;
+        var qe = new QuoteEntry { timestamp = dt, price = 目前報價.ToString() };
         switch (sti.狀態)
         {
             case enum狀態.作多:
-                await DoSellOrder(sti, Position.Short, new QuoteEntry { timestamp = dt, price = 目前報價.ToString() }, StgBase.nameofStop);
+                await DoSellOrder(sti, Position.Short, qe, StgBase.nameofStop);
                 break;
             case enum狀態.作空:
-                await DoBuyOrder(sti, Position.Long, new QuoteEntry { timestamp = dt, price = 目前報價.ToString() }, StgBase.nameofStop);
+                await DoBuyOrder(sti, Position.Long, qe, StgBase.nameofStop);
                 break;
             default:
                 Util.AddMessage("UNKOWN ??? in BackToMarket()");
