@@ -152,9 +152,9 @@ public partial class StgBase
                         running = true;
                         var bTime = Util.Str2DateTime(v.停止時間) - Util.Str2DateTime(v.啟動時間);
                         if (v.啟動 || bTime.TotalMinutes * 1000 < keepTime[0]) continue;
-                        if (minDate > Util.Str2DateTime(qe.time))
+                        if (minDate > Util.Str2DateTime(v.停止時間))
                         {
-                            minDate = Util.Str2DateTime(qe.time);
+                            minDate = Util.Str2DateTime(v.停止時間);
                             minSti = v;
                         }
                     }
@@ -350,6 +350,7 @@ public partial class StgBase
                             狀態 = "New",         //New,PartiallyFilled,Filled,
                         };
                         StgBase.AddStgInfo(sti, $"listTrade.Add: {record.時間} {record.動作}, {record.數量} => {record.價格}");
+                        listTrade.Add(record);
                         if (GetStrategyId(stgType) == StgType.BIG)
                         {
                             Util.AppendString(
@@ -397,6 +398,7 @@ public partial class StgBase
                             狀態 = "New",
                         };
                         StgBase.AddStgInfo(sti, $"listTrade.Add: {record.時間} {record.動作}, {record.數量} => {record.價格}");
+                        listTrade.Add(record);
                         if (GetStrategyId(stgType) == StgType.BIG)
                         {
                             Util.AppendString(
@@ -448,6 +450,7 @@ public partial class StgBase
                         狀態 = "New",
                     };
                     StgBase.AddStgInfo(sti, $"listTrade.Add: {record.時間} {record.動作}, {record.數量} => {record.價格}");
+                    listTrade.Add(record);
                     if (GetStrategyId(stgType) == StgType.BIG)
                     {
                         Util.AppendString(

@@ -27,6 +27,19 @@ public class OrderTests
     }
 
     [Fact]
+    public async Task Base_in_BN_adds_an_item_per_quote_and_drops_the_item_stopped_longest_ago()
+    {
+        Run.Ticks(Run.Days);
+        var stg = await Run.Start("Base", new { 模式 = "BN" });
+        var later = new StgItemBase { 停止時間 = Util.FormatDateTime(DateTime.Now.AddDays(-1)) };
+        var first = new StgItemBase { 停止時間 = Util.FormatDateTime(DateTime.Now.AddDays(-2)) };
+        stg.listStgItem.AddRange(new[] { new StgItemBase { 啟動 = true }, later, first });
+        await Run.Quote("BTCUSDT", 60000);
+        Assert.Equal(3, stg.listStgItem.Count);
+        Assert.Contains(later, stg.listStgItem);
+    }
+
+    [Fact]
     public async Task A_rejected_update_clears_the_orderId_and_結束時間_closes_a_long_item_with_a_sell()
     {
         Run.Ticks(Run.Days);

@@ -21,6 +21,7 @@ public class StrategyTests
         Assert.Equal(rows + 1, Run.Rows());
         Assert.True(Run.Logged("BTCUSDT|做多"));
         Assert.NotEqual(0, sti.orderId);
+        Assert.Equal(StgBase.ActionBuy, Assert.Single(stg.listTrade).動作);
         await Run.Until(() => Run.Logged($"全部成交: 編號 {sti.orderId},"));
     }
 
@@ -52,9 +53,9 @@ public class StrategyTests
     }
 
     [Fact]
-    public async Task MA_enters_short_on_the_ETHBTC_quote_over_its_top_when_殖利率_is_negative()
+    public async Task MA_enters_short_on_the_ETHBTC_quote_over_its_top_when_殖利率_is_negative_even_without_an_ETH_market_price()
     {
-        Run.Ticks(Run.Days);
+        Run.Ticks(Run.Days.Where(t => !t.Contains("ETHUSDT")));
         var rows = Run.Rows();
         var stg = await Run.Start("MA", new { });
         var sti = stg.listStgItem[0];
@@ -70,11 +71,12 @@ public class StrategyTests
     [Theory]
     [InlineData(62000, 3000, enum狀態.作多)]
     [InlineData(58000, 3200, enum狀態.作空)]
-    public async Task SMS_enters_the_side_the_momenta_of_BTC_and_ETH_give(int btc4DaysAgo, int eth4DaysAgo, enum狀態 side)
+    [InlineData(58000, 3000, enum狀態.空手)]
+    public async Task SMS_on_a_BTC_quote_enters_the_side_the_momenta_of_BTC_and_ETH_give(int btc4DaysAgo, int eth4DaysAgo, enum狀態 side)
     {
         Run.Ticks(new[] { $"{-4 * 86400},BTCUSDT,{btc4DaysAgo}", $"{-4 * 86400},ETHUSDT,{eth4DaysAgo}", "-86400,BTCUSDT,60000", "-86400,ETHUSDT,3100" });
-        var stg = await Run.Start("SMS", new { 動能天數 = 2 });
-        await Run.Quote("ETHUSDT", 3100);
+        var stg = await Run.Start("SMS", new { 動能天數 = 2, coin = "BTC" });
+        await Run.Quote("BTCUSDT", 60000);
         Assert.Equal(side, stg.listStgItem[0].狀態);
     }
 

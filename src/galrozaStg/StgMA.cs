@@ -11,6 +11,7 @@ using Google.Api;
 using Google.Cloud.Firestore;
 using Grpc.Core;
 using Binance.Net.Objects.Models.Spot;
+using galrozaOneLib;
 
 namespace calbeTia
 {
@@ -61,7 +62,7 @@ namespace calbeTia
                                 decimal share = (eth_avg_val / 均線BTC - 1) * 100;
 								sti.均線ETH = eth_avg_val;
 								sti.均線BTC = rB2.Data.Last().ClosePrice;
-								sti.均線ETHBTC = rB2.Data.Average(c => c.ClosePrice);
+								sti.均線ETHBTC = rB2.Data.TakeLast(相對均線N日).Average(c => c.ClosePrice);
 								sti.殖利率 = -share;
 							}
 						}
@@ -77,8 +78,8 @@ namespace calbeTia
 		public async override Task ExecQuote(QuoteEntry qe)
 		{
 			if (IsEndStop()) { return; }
-			decimal pBTC = (decimal)clientFTX.Spot.GetMarketAsync("BTC/USDT").Result.Data.Last;
-			decimal pETH = (decimal)clientFTX.Spot.GetMarketAsync("ETH/USDT").Result.Data.Last;
+			decimal pBTC = (await clientFTX.Spot.GetMarketAsync("BTC/USDT")).Data?.Last ?? Util.LastBtcSupport;
+			decimal pETH = (await clientFTX.Spot.GetMarketAsync("ETH/USDT")).Data?.Last ?? Util.LastEthSupport;
 			decimal ratio = ((pETH / 均線BTC - 1) * 100);
 
 			await PreData();

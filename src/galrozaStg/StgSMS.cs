@@ -80,15 +80,18 @@ namespace calbeTia
 		public async override Task ExecQuote(QuoteEntry qe)
 		{
 			if (IsEndStop()) { return; }
-			decimal pBTC = (decimal)clientFTX.Spot.GetMarketAsync("BTC/USDT").Result.Data.Last;
-			decimal pETH = (decimal)clientFTX.Spot.GetMarketAsync("ETH/USDT").Result.Data.Last;
+			var mBTC = (await clientFTX.Spot.GetMarketAsync("BTC/USDT")).Data;
+			var mETH = (await clientFTX.Spot.GetMarketAsync("ETH/USDT")).Data;
+			if (mBTC?.Last == null || mETH?.Last == null) { return; }
+			decimal pBTC = (decimal)mBTC.Last;
+			decimal pETH = (decimal)mETH.Last;
 			decimal ratio = ((pETH / pBTC - 1) * 100);
 
 			await PreData();
 			DateTime date = DateTime.Now.Date.AddDays(動能天數 * -2);
 			DateTime early = DateTime.Now.Date.AddDays(-90);
-			decimal btcPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("BTCUSDT", KlineInterval.OneDay, early, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
-			decimal ethPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
+			decimal btcPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("BTCUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
+			decimal ethPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
 
 			foreach (StgItemSMS sti in itemBase.IList)
 			{
@@ -96,7 +99,7 @@ namespace calbeTia
 
 				if (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止)
 				{
-					sti.ETH_momentum = ethPrice / (qe.DecPrice - ethPrice);
+					sti.ETH_momentum = ethPrice / (pETH - ethPrice);
 		            sti.ETH_N_avg = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, M日均價).Result.Data.Average(c => c.ClosePrice);
 					sti.ETH_M_bottom = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, N日低價).Result.Data.Min(c => c.ClosePrice);
 					sti.BTC_momentum = btcPrice / (pBTC - btcPrice);
