@@ -178,9 +178,9 @@ public partial class StgBase
             編號 = sti?.編號 ?? 0,
             模式 = 模式,
             子策略 = sti?.部位 ?? 0,
-            時間 = (DateTime.Now - TimeSpan.Zero).ToString("yyyy/MM/dd HH:mm:ss.fff"),
+            時間 = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff"),
             OrderId = null,
-            動作 = (position == Position.Long) ? "buy" : "sell",
+            動作 = (position == Position.Long) ? ActionBuy : ActionSell,
             口數 = sti?.下單數 ?? UNIT_SIZE,
             數量 = 0,
             價格 = decimal.Parse(qe.price),
@@ -208,13 +208,13 @@ public partial class StgBase
             Global.agent.CurrenTrade = tr;
             var retV = await Global.agent.SendTradeMessage(TeleMessage.ACTION_BUILD_BTUS_ORDER, tr);
             //clear and return while agent failed
-            if (retV.ToString() != "Success")
+            if (retV != "Success")
             {
                 Util.AddMessage("BUIL_BTCUSDT_ORDER({0},{1}) return value = {2}!!!", tr.動作, tr.數量, retV);
                 Global.agent.CurrenTrade = null;
                 return;
             }
-            var inner = (Global.agent.CurrenTrade as ClsTradeRecord);
+            var inner = Global.agent.CurrenTrade;
             tr.基礎貨幣 = inner.基礎貨幣;
             tr.幣別 = inner.幣別;
             await (IsLimitEnabled() ? DoBinanceOrder(tr) : DoBinanceMarketOrder(tr));
@@ -222,7 +222,7 @@ public partial class StgBase
         }
         else
         {
-            msg = $"{msg}[{(sti?.幣別 ?? enum貨幣2.USDTBUSD).ToString()}]";
+            msg = $"{msg}[{sti?.幣別 ?? enum貨幣2.USDTBUSD}]";
             //取得成交價，return value = "ERROR" for NOT ready
             if (Global.agent.SendTeleMessage(TeleMessage.ACTION_GET_F_PRICE, tr) != null)
             {
@@ -236,7 +236,7 @@ public partial class StgBase
                 Util.AddMessage("BUILD_F_ORDER() returned ERROR !");
                 return;
             }
-            var ret = (ClsTradeRecord)Global.agent.SendTradeMessage(TeleMessage.ACTION_SEND_F_ORDER);
+            var ret = Global.agent.SendTradeMessage(TeleMessage.ACTION_SEND_F_ORDER);
             //成交回報
             Util.AddMessage($"ACTION_SEND_F_ORDER() Order id = {ret.OrderId}, Closed = {(ret.狀態.IsUndealt() ? "N" : "Y")}, 數量 = {ret.數量}, 價格 = {ret.價格}, 成交= {ret.成交價}");
             StgBase.AddStgInfo(sti, $"訂單成交：{ret.動作}, 數量 = {ret.數量}, 成交 = {ret.狀態} => {ret.OrderId}");
@@ -429,7 +429,7 @@ public partial class StgBase
             {
                 //回補下單
                 Util.AddMessage("圓回 ... {0}", this.總口數);
-                if (this.總口數 > 0 && sti.下單數>0 && true)
+                if (this.總口數 > 0 && sti.下單數>0)
                 {
                     //update current cash position
                     現金部位 += this.總口數 * decimal.Parse(qe.price);

@@ -7,7 +7,7 @@ namespace calbeTia
     public class StgItemMA : StgItemBase
     {
         [Browsable(false), JsonIgnore]
-        public StgMA stg => (StgMA)(xStg as StgMA);
+        public StgMA stg => xStg as StgMA;
 
         public decimal 均線ETH { get; set; }
 

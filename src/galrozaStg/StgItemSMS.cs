@@ -7,7 +7,7 @@ namespace calbeTia
     public class StgItemSMS : StgItemBase
     {
         [Browsable(false), JsonIgnore]
-        public StgSMS stg => (StgSMS)(xStg as StgSMS);
+        public StgSMS stg => xStg as StgSMS;
 
 		public decimal 動能ETH { get; }
 

@@ -52,8 +52,8 @@ namespace calbeTia
 					{
 						DateTime date = DateTime.Now.Date;
 						DateTime early = DateTime.Now.Date.AddDays(-貨幣均線M日);
-                        var rB1 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin.ToString()}USDT", KlineInterval.OneDay, early, date, 1000);
-						var rB2 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin.ToString()}BTC", KlineInterval.OneDay, early, date, 1000);
+                        var rB1 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}USDT", KlineInterval.OneDay, early, date, 1000);
+						var rB2 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}BTC", KlineInterval.OneDay, early, date, 1000);
 						if (rB1.Success && rB1.Data!=null && rB1.Data.Count()==貨幣均線M日)
 						{
 							decimal eth_avg_val = rB1.Data.Average(c => c.ClosePrice);
@@ -94,7 +94,7 @@ namespace calbeTia
 					continue;
 				}
 
-				if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 > 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
+				if (qe.symbol.CompareTo($"{sti.coin}BTC") == 0 && sti.殖利率 > 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
 					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
                     {
@@ -104,12 +104,12 @@ namespace calbeTia
 						_log.Info($"{qe.symbol}|多進{sti.overprice}|貨比{ratio}|均{均線BTC}|幣{pBTC}|相{pETH}");
 					}
 				}
-				else if (qe.symbol.CompareTo($"{sti.coin.ToString()}BTC") == 0 && sti.殖利率 < 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
+				else if (qe.symbol.CompareTo($"{sti.coin}BTC") == 0 && sti.殖利率 < 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
 					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
 					{
 						await sti.ApplyTips(enum狀態.作空);
-						SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin.ToString()}','{sti.coin.ToString()}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
+						SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
 						operation_N += 1;
 						_log.Info($"{qe.symbol}|空進{sti.overprice}|貨比|均{均線BTC}|幣{pBTC}|相{pETH}");
 					}

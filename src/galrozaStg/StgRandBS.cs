@@ -46,7 +46,7 @@ namespace calbeTia
                 pBTC = (decimal)clientFTX.Spot.GetMarketAsync("BTC/USDT").Result.Data.Last;
                 pETH = (decimal)clientFTX.Spot.GetMarketAsync("ETH/USDT").Result.Data.Last;
             }
-            catch (Exception e1) { }
+            catch (Exception) { }
 			decimal ratio = ((pETH / pBTC - 1) * 100);
 
 			foreach (StgItemRandBS sti in itemBase.IList)
@@ -57,7 +57,7 @@ namespace calbeTia
 					continue;
 				}
 
-                if (qe.symbol.CompareTo($"{sti.coin.ToString()}{sti.basecoin.ToString()}") == 0 && 
+                if (qe.symbol.CompareTo($"{sti.coin}{sti.basecoin}") == 0 && 
 					sti.詢價均價==0)
                 {
                     cDist<int> dist = new cDist<int>(new int[] { 1, 0 }, new int[] { (int)進場機率, (int)(100 - 進場機率) });
@@ -70,7 +70,7 @@ namespace calbeTia
 						sti.什麼時候進場 = DateTime.Now;
 						sti.amount1 = sti.金額;
                         await sti.ApplyTips(enum狀態.作多);
-                        _log.Info($"{qe.symbol}|做多|{sti.買市價買價.ToString()}|{sti.overprice}|貨比{ratio}|幣{pBTC}|相{pETH}");
+                        _log.Info($"{qe.symbol}|做多|{sti.買市價買價}|{sti.overprice}|貨比{ratio}|幣{pBTC}|相{pETH}");
                         SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v3-南非B',1,'')");
                         operation_N += 1;
                     }
@@ -81,8 +81,8 @@ namespace calbeTia
 						sti.什麼時候進場 = DateTime.Now;
 						sti.right2Amount = sti.金額;
                         await sti.ApplyTips(enum狀態.作空);
-                        _log.Info($"{qe.symbol}|做空|{sti.買市價賣價.ToString()}|{sti.right2Overval}|貨比|均{均線BTC}|幣{pBTC}|相{pETH}");
-                        SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin.ToString()}','{sti.coin.ToString()}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
+                        _log.Info($"{qe.symbol}|做空|{sti.買市價賣價}|{sti.right2Overval}|貨比|均{均線BTC}|幣{pBTC}|相{pETH}");
+                        SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
                         operation_N += 1;
                     }
                 }

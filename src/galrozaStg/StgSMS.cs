@@ -90,8 +90,8 @@ namespace calbeTia
 			await PreData();
 			DateTime date = DateTime.Now.Date.AddDays(動能天數 * -2);
 			DateTime early = DateTime.Now.Date.AddDays(-90);
-			decimal btcPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("BTCUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
-			decimal ethPrice = (decimal)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
+			decimal btcPrice = client_Spot.SpotApi.ExchangeData.GetKlinesAsync("BTCUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
+			decimal ethPrice = client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, date, date, 5).Result.Data.FirstOrDefault(c => c.OpenTime == date).ClosePrice;
 
 			foreach (StgItemSMS sti in itemBase.IList)
 			{
@@ -113,7 +113,7 @@ namespace calbeTia
 				}
 
                 // 例子 BTCUSDT
-                if (qe.symbol.CompareTo($"{sti.coin.ToString()}USDT") == 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
+                if (qe.symbol.CompareTo($"{sti.coin}USDT") == 0 && (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止))
 				{
                     if (sti.BTC_momentum - sti.ETH_momentum>0)
 					{
@@ -122,7 +122,7 @@ namespace calbeTia
                             if (sti.BTC_momentum > 0)
                             {
                                 await sti.ApplyTips(enum狀態.作空);
-                                SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin.ToString()}','{sti.coin.ToString()}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4',1,'')");
+                                SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4',1,'')");
                                 operation_N += 1;
                                 _log.Info($"{qe.symbol}|底部價{sti.ETH_M_bottom}|ETH動量{sti.ETH_momentum}|BTC動量{sti.BTC_momentum}|貨比{ratio}|幣{pBTC}|相{pETH}");
                             }
