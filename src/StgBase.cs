@@ -182,7 +182,7 @@ public partial class StgItemBase
     public List<StgItemBase> IList => xStg.listStgItem;
 
     //state change and its order at the strategy's 目前報價
-    public async Task ApplyTips(enum狀態 s)
+    public async Task Apply狀態(enum狀態 s)
     {
         if (s == 狀態) return;
         var qe = new QuoteEntry { timestamp = DateTime.Now, symbol = trading, price = xStg.目前報價.ToString() };
@@ -194,9 +194,9 @@ public partial class StgItemBase
     }
 
     //the market price of the item's coin
-    public void Applyipchar(decimal pBTC, decimal pETH)
+    public void Apply市價(decimal pBTC, decimal pETH)
     {
         買市價買價 = 買市價賣價 = coin == enum貨幣.BTC ? pBTC : pETH;
     }
-    public void Applyipchar() => Applyipchar(Util.LastBtcSupport, Util.LastEthSupport);
+    public void Apply市價() => Apply市價(Util.LastBtcSupport, Util.LastEthSupport);
 }

@@ -74,7 +74,7 @@ namespace calbeTia
             if (why == null) return true;
             if (why == "停損") 停損次數++;
             stg._log.Info($"{trading}|{why}出場|{現價}|進場價{進場價}|極值{極值}|停損次數{停損次數}");
-            await ApplyTips(enum狀態.空手);
+            await Apply狀態(enum狀態.空手);
             return false;
         }
 
@@ -83,7 +83,7 @@ namespace calbeTia
             if (狀態 != enum狀態.空手 || 比(進場) <= 0 || 停損次數 >= stg.最多停損次數) return;
             下單數 = stg.全部進場口數;
             進場價 = 極值 = 現價;
-            await ApplyTips(s);
+            await Apply狀態(s);
             stg._log.Info($"{trading}|{(s == enum狀態.作多 ? "多" : "空")}進場|{現價}|基準價{基準價}|下單數{下單數}");
         }
 
@@ -91,7 +91,7 @@ namespace calbeTia
         public async Task Excute市價進場模式(QuoteEntry qe)
         {
             if (!await 檢查出場(qe)) return;
-            if (狀態 == enum狀態.作空) await ApplyTips(enum狀態.空手);
+            if (狀態 == enum狀態.作空) await Apply狀態(enum狀態.空手);
             await 進場(enum狀態.作多, stg.多進場);
         }
 
@@ -99,14 +99,14 @@ namespace calbeTia
         public async Task Excute來回市價停利模式(QuoteEntry qe)
         {
             if (!await 檢查出場(qe)) return;
-            if (狀態 == enum狀態.作多) await ApplyTips(enum狀態.空手);
+            if (狀態 == enum狀態.作多) await Apply狀態(enum狀態.空手);
             await 進場(enum狀態.作空, stg.空進場);
         }
 
         //inside the band: exits only
         public async Task ExcuteOther(QuoteEntry qe) => await 檢查出場(qe);
 
-        public void ApplyOrdUpdateTips(long orderId, string state, decimal price, decimal partial)
+        public void ApplyOrderUpdate(long orderId, string state, decimal price, decimal partial)
         {
             if (orderId == 0 || orderId != this.orderId) return;
             switch (state.ToLower())

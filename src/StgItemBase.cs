@@ -260,9 +260,9 @@ public partial class StgBase
     }
     public async Task DoBinanceOrder(ClsTradeRecord tr)
     {
-        var fut1s = typeof(Enum現貨交易對).GetProperty(tr.幣別 + tr.基礎貨幣).GetValue(null) as Enum現貨交易對;
+        var pair = typeof(Enum現貨交易對).GetProperty(tr.幣別 + tr.基礎貨幣).GetValue(null) as Enum現貨交易對;
         ////POSTION 0:Long,1:Short
-        (var ret, var info) = await Global.agent.SendOrderAsync(fut1s, tr.動作, tr.數量, tr.價格);
+        (var ret, var info) = await Global.agent.SendOrderAsync(pair, tr.動作, tr.數量, tr.價格);
         Util.AddMessage("DoBinanceOrder() SendBinanceOrderAsync return value = {0} !!!", ret);
         if (info != "Success")
         {
@@ -286,9 +286,9 @@ public partial class StgBase
     }
     public async Task DoBinanceMarketOrder(ClsTradeRecord tr)   //v.1.3.8
     {
-        var fut1s = typeof(Enum現貨交易對).GetProperty(tr.幣別 + tr.基礎貨幣).GetValue(null) as Enum現貨交易對;
+        var pair = typeof(Enum現貨交易對).GetProperty(tr.幣別 + tr.基礎貨幣).GetValue(null) as Enum現貨交易對;
         ////POSTION 0:Long,1:Short
-        (var ret, var info) = await Global.agent.SendMarketOrderAsync(fut1s, tr.動作, tr.數量, tr.價格);
+        (var ret, var info) = await Global.agent.SendMarketOrderAsync(pair, tr.動作, tr.數量, tr.價格);
         Util.AddMessage("DoBinanceMarketOrder() SendBinanceOrderAsync return value = {0} !!!", ret);
         if (info != "Success")
         {
@@ -544,11 +544,11 @@ public partial class StgBase
 
     public static void AddStgInfo(StgItemBase sti, string msg)
     {
-        var hs = new string[] { "宣告", "多", "空", "停止", "策略" };
-        var ts = new string[] { "標準", "致勝", "探底", "摸頂", "大小" };
-        int bs = sti is not null ? sti.部位 : 0;
-        int hs2 = sti is not null ? (int)sti.狀態 : 0;
-        AddInfo($"[{ts[bs]}-{hs[hs2]}] {msg}");
+        var 狀態名 = new string[] { "宣告", "多", "空", "停止", "策略" };
+        var 部位名 = new string[] { "標準", "致勝", "探底", "摸頂", "大小" };
+        int 部位序 = sti is not null ? sti.部位 : 0;
+        int 狀態序 = sti is not null ? (int)sti.狀態 : 0;
+        AddInfo($"[{部位名[部位序]}-{狀態名[狀態序]}] {msg}");
     }
 
     public virtual bool IsLimitEnabled() => Global.limitOrderEnabled;

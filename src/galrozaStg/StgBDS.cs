@@ -56,7 +56,7 @@ namespace calbeTia
 			{
 				if (!sti.signal.IsOn)
 				{
-					await sti.ApplyTips(enum狀態.停止);
+					await sti.Apply狀態(enum狀態.停止);
 					continue;
 				}
 
@@ -66,7 +66,7 @@ namespace calbeTia
 				}
 				if (sti.Is畫線記錄(qe))
 				{
-					await sti.ApplyTips(enum狀態.空手);
+					await sti.Apply狀態(enum狀態.空手);
 				}
 				if (sti.bdl.Is多空方向O())
 				{
@@ -94,7 +94,7 @@ namespace calbeTia
 		{
 			foreach (StgItemBDS sti in itemBase.IList)
 			{
-				sti.ApplyOrdUpdateTips(orderId, state, price, partial_filled);
+				sti.ApplyOrderUpdate(orderId, state, price, partial_filled);
 			}
 		}
 	}

@@ -21,8 +21,8 @@ namespace calbeTia
 
 		public decimal BTC_momentum { get; set; }
 
-		public decimal ETH_N_avg { get; set; }
+		public decimal ETH_M_avg { get; set; }
 
-		public decimal ETH_M_bottom { get; set; }
+		public decimal ETH_N_bottom { get; set; }
 	}
 }

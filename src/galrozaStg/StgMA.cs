@@ -52,17 +52,17 @@ namespace calbeTia
 					{
 						DateTime date = DateTime.Now.Date;
 						DateTime early = DateTime.Now.Date.AddDays(-貨幣均線M日);
-                        var rB1 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}USDT", KlineInterval.OneDay, early, date, 1000);
-						var rB2 = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}BTC", KlineInterval.OneDay, early, date, 1000);
-						if (rB1.Success && rB1.Data!=null && rB1.Data.Count()==貨幣均線M日)
+                        var klinesUSDT = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}USDT", KlineInterval.OneDay, early, date, 1000);
+						var klinesBTC = await client_Spot.SpotApi.ExchangeData.GetKlinesAsync($"{sti.coin}BTC", KlineInterval.OneDay, early, date, 1000);
+						if (klinesUSDT.Success && klinesUSDT.Data!=null && klinesUSDT.Data.Count()==貨幣均線M日)
 						{
-							decimal eth_avg_val = rB1.Data.Average(c => c.ClosePrice);
-                            if (rB2.Success && rB2.Data != null && rB2.Data.Count() >= 相對均線N日)
+							decimal eth_avg_val = klinesUSDT.Data.Average(c => c.ClosePrice);
+                            if (klinesBTC.Success && klinesBTC.Data != null && klinesBTC.Data.Count() >= 相對均線N日)
 							{
                                 decimal share = (eth_avg_val / 均線BTC - 1) * 100;
 								sti.均線ETH = eth_avg_val;
-								sti.均線BTC = rB2.Data.Last().ClosePrice;
-								sti.均線ETHBTC = rB2.Data.TakeLast(相對均線N日).Average(c => c.ClosePrice);
+								sti.均線BTC = klinesBTC.Data.Last().ClosePrice;
+								sti.均線ETHBTC = klinesBTC.Data.TakeLast(相對均線N日).Average(c => c.ClosePrice);
 								sti.殖利率 = -share;
 							}
 						}
@@ -70,8 +70,8 @@ namespace calbeTia
 				}
 				sti.protect = true;
 
-				await sti.ApplyTips(sti.狀態);
-				sti.Applyipchar();
+				await sti.Apply狀態(sti.狀態);
+				sti.Apply市價();
 			}
 		}
 
@@ -86,11 +86,11 @@ namespace calbeTia
 
 			foreach (StgItemMA sti in itemBase.IList)
 			{
-				sti.Applyipchar(pBTC, pETH);
+				sti.Apply市價(pBTC, pETH);
 
 				if (!sti.signal.IsOn)
 				{
-					await sti.ApplyTips(enum狀態.停止);
+					await sti.Apply狀態(enum狀態.停止);
 					continue;
 				}
 
@@ -98,7 +98,7 @@ namespace calbeTia
 				{
 					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
                     {
-						await sti.ApplyTips(enum狀態.作多);
+						await sti.Apply狀態(enum狀態.作多);
 						SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v3-南非B',1,'')");
 						operation_N += 1;
 						_log.Info($"{qe.symbol}|多進{sti.overprice}|貨比{ratio}|均{均線BTC}|幣{pBTC}|相{pETH}");
@@ -108,7 +108,7 @@ namespace calbeTia
 				{
 					if (sti.notice.IsOvertop(qe.DecPrice, sti.overprice * 0.005M, sti.overprice * 0.05M))
 					{
-						await sti.ApplyTips(enum狀態.作空);
+						await sti.Apply狀態(enum狀態.作空);
 						SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
 						operation_N += 1;
 						_log.Info($"{qe.symbol}|空進{sti.overprice}|貨比|均{均線BTC}|幣{pBTC}|相{pETH}");

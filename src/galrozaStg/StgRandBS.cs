@@ -53,7 +53,7 @@ namespace calbeTia
 			{
 				if (!sti.signal.IsOn)
 				{
-					await sti.ApplyTips(enum狀態.停止);
+					await sti.Apply狀態(enum狀態.停止);
 					continue;
 				}
 
@@ -69,7 +69,7 @@ namespace calbeTia
 						sti.模式值 = 0;
 						sti.什麼時候進場 = DateTime.Now;
 						sti.amount1 = sti.金額;
-                        await sti.ApplyTips(enum狀態.作多);
+                        await sti.Apply狀態(enum狀態.作多);
                         _log.Info($"{qe.symbol}|做多|{sti.買市價買價}|{sti.overprice}|貨比{ratio}|幣{pBTC}|相{pETH}");
                         SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v3-南非B',1,'')");
                         operation_N += 1;
@@ -80,7 +80,7 @@ namespace calbeTia
 						sti.模式值 = 0;
 						sti.什麼時候進場 = DateTime.Now;
 						sti.right2Amount = sti.金額;
-                        await sti.ApplyTips(enum狀態.作空);
+                        await sti.Apply狀態(enum狀態.作空);
                         _log.Info($"{qe.symbol}|做空|{sti.買市價賣價}|{sti.right2Overval}|貨比|均{均線BTC}|幣{pBTC}|相{pETH}");
                         SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4-南非C',1,'')");
                         operation_N += 1;

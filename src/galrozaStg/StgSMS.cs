@@ -72,8 +72,8 @@ namespace calbeTia
 				}
 				sti.protect = true;
 
-				await sti.ApplyTips(sti.狀態);
-				sti.Applyipchar();
+				await sti.Apply狀態(sti.狀態);
+				sti.Apply市價();
 			}
 		}
 
@@ -95,20 +95,20 @@ namespace calbeTia
 
 			foreach (StgItemSMS sti in itemBase.IList)
 			{
-				sti.Applyipchar(pBTC, pETH);
+				sti.Apply市價(pBTC, pETH);
 
 				if (sti.狀態 == enum狀態.空手 || sti.狀態 == enum狀態.停止)
 				{
 					sti.ETH_momentum = ethPrice / (pETH - ethPrice);
-		            sti.ETH_N_avg = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, M日均價).Result.Data.Average(c => c.ClosePrice);
-					sti.ETH_M_bottom = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, N日低價).Result.Data.Min(c => c.ClosePrice);
+		            sti.ETH_M_avg = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, M日均價).Result.Data.Average(c => c.ClosePrice);
+					sti.ETH_N_bottom = (int)client_Spot.SpotApi.ExchangeData.GetKlinesAsync("ETHUSDT", KlineInterval.OneDay, early, date, N日低價).Result.Data.Min(c => c.ClosePrice);
 					sti.BTC_momentum = btcPrice / (pBTC - btcPrice);
 				}
 				
 
 				if (!sti.signal.IsOn)
 				{
-					await sti.ApplyTips(enum狀態.停止);
+					await sti.Apply狀態(enum狀態.停止);
 					continue;
 				}
 
@@ -121,10 +121,10 @@ namespace calbeTia
                         {
                             if (sti.BTC_momentum > 0)
                             {
-                                await sti.ApplyTips(enum狀態.作空);
+                                await sti.Apply狀態(enum狀態.作空);
                                 SqlCmd($"INSERT INTO {SQLTBNAME} values(2,'{sti.coin}','{sti.coin}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4',1,'')");
                                 operation_N += 1;
-                                _log.Info($"{qe.symbol}|底部價{sti.ETH_M_bottom}|ETH動量{sti.ETH_momentum}|BTC動量{sti.BTC_momentum}|貨比{ratio}|幣{pBTC}|相{pETH}");
+                                _log.Info($"{qe.symbol}|底部價{sti.ETH_N_bottom}|ETH動量{sti.ETH_momentum}|BTC動量{sti.BTC_momentum}|貨比{ratio}|幣{pBTC}|相{pETH}");
                             }
                         }
                     }
@@ -135,10 +135,10 @@ namespace calbeTia
                         {
                             if (sti.BTC_momentum < 0)
                             {
-                                await sti.ApplyTips(enum狀態.作多);
+                                await sti.Apply狀態(enum狀態.作多);
                                 SqlCmd($"INSERT INTO {SQLTBNAME} values(1,'{SqlText(令牌名稱)}','{SqlText(令牌名稱)}','{qe.timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")}','{SqlText(klines_P4)}',110,10,0,0,1,1,1,'{SqlText(qe.symbol)}',0,0,0,0,0,'{SqlText(t操作號碼)}','{SqlText(sti.trading)}',{operation_N},'ETHBTC/USDT','{SqlText(sti.con.IP)}',1,0,0,0,'{qe.price}',0,0,0,'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',99,33,55,'v4',1,'')");
                                 operation_N += 1;
-                                _log.Info($"{qe.symbol}|ETH | 均量{sti.ETH_N_avg}|ETH動量{sti.ETH_momentum}|BTC動量{sti.BTC_momentum}|貨比|幣{pBTC}|相{pETH}");
+                                _log.Info($"{qe.symbol}|ETH | 均量{sti.ETH_M_avg}|ETH動量{sti.ETH_momentum}|BTC動量{sti.BTC_momentum}|貨比|幣{pBTC}|相{pETH}");
                             }
                         }
                     }
